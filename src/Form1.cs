@@ -156,8 +156,11 @@ namespace ExportProducts
                 // the export.
                 SignalerDoublons(parPosition);
             }
-            catch
+            catch (Exception ex)
             {
+                // Sans fichier à jour, la balance garderait ses anciens articles : on le dit.
+                MessageBox.Show("L'export n'a pas pu être fait :" + Environment.NewLine + ex.Message,
+                    "Export Helmac - erreur", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

@@ -30,6 +30,23 @@ namespace ExportProducts.Tests
             Sql("INSERT INTO corres_des VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12)", values);
         }
 
+        // Runs the program's form as Program does, closes the first message box that opens and
+        // returns its title, or null when none opened.
+        static string RunForm()
+        {
+            string title = null;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (!(f is Form1)) { title = f.Text; timer.Stop(); f.Close(); return; }
+            };
+            timer.Start();
+            Application.Run(new Form1());
+            timer.Dispose();
+            return title;
+        }
+
         [Fact]
         public void Form_load_exports_the_weighed_articles_to_Helmac_txt()
         {
@@ -46,7 +63,7 @@ namespace ExportProducts.Tests
             Environment.CurrentDirectory = dir;
             File.WriteAllText("Helmac.txt", "old content");
 
-            Application.Run(new Form1());
+            Assert.Null(RunForm());
 
             byte[] bytes = File.ReadAllBytes("Helmac.txt");
             Assert.NotEqual(0xEF, bytes[0]);
@@ -55,6 +72,16 @@ namespace ExportProducts.Tests
                 "0009Comte               Comte 18 mois       P00185002000000000710000000000000",
                 "0010Entrecote           Entrecote de boeuf mP00250001001500000552000000000015",
             }, Encoding.UTF8.GetString(bytes).Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
+        public void A_failed_export_is_reported_in_a_message_box()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ExportProducts.Tests.Locked");
+            Directory.CreateDirectory(Path.Combine(dir, "Helmac.txt"));
+            Environment.CurrentDirectory = dir;
+
+            Assert.Equal("Export Helmac - erreur", RunForm());
         }
     }
 }
